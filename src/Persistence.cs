@@ -196,6 +196,10 @@ namespace UngodlyEndless
             // once serialized; -1 stands in for "no slot" there.
             for (int i = 0; i < cap; i++)
                 if (hpi[i] >= cap) hpi[i] = -1;
+            // Mod consoles placed in free slots below cap are left out of the view as well; the
+            // sidecar carries them.
+            for (int i = 0; i < cap; i++)
+                if (EndlessCore.IsModConsoleSlot(i) && hp[i] >= 0 && hp[i] < cap) hpi[hp[i]] = -1;
 
             Il2CppStructArray<int> fullList = GameRefs.HardList;
             int fullListMax = GameRefs.HardListMax;
@@ -209,15 +213,17 @@ namespace UngodlyEndless
                 for (int i = 0; i < total && hlMax < cap; i++)
                 {
                     int s = fullList[i];
-                    // Mod slots (>= cap) are dropped and the rest are packed to the front, keeping
+                    // Mod slots (>= cap, or holding a mod console) are dropped and the rest are packed to the front, keeping
                     // their order. Example: list [2, 40, 5] with cap 30 becomes [2, 5] with
                     // HardListMax 2.
-                    if (s >= 0 && s < cap) hl[hlMax++] = s;
+                    if (s >= 0 && s < cap && !EndlessCore.IsModConsoleSlot(s)) hl[hlMax++] = s;
                 }
             }
 
             GameRefs.HardPoint = hp; GameRefs.HardPointIndex = hpi;
-            GameRefs.HardEnabled = CutInt(GameRefs.HardEnabled, cap);
+            Il2CppStructArray<int> he = CutInt(GameRefs.HardEnabled, cap);
+            for (int i = 0; i < cap; i++) if (EndlessCore.IsModConsoleSlot(i)) he[i] = 0;
+            GameRefs.HardEnabled = he;
             GameRefs.HardName = CutStr(GameRefs.HardName, cap);
             GameRefs.HardCompany = CutStr(GameRefs.HardCompany, cap);
             GameRefs.HardGraph = CutInt(GameRefs.HardGraph, cap);
@@ -297,10 +303,10 @@ namespace UngodlyEndless
                                 if (rec != null && State != null)
                                     State.GameHardRemaps.Add(new GameHardRemap { GameIndex = i, ConsoleUid = rec.Uid });
                             }
-                            // Every reference at or past cap is clamped, including ones with no
-                            // sidecar record; those are restored after the save from
+                            // Every reference at or past cap or on a mod console is clamped,
+                            // including ones with no sidecar record; those are restored after the save from
                             // _gameHardOriginals but are not rebuilt on a later load.
-                            if (hard >= cap)
+                            if (hard >= cap || EndlessCore.IsModConsoleSlot(hard))
                             {
                                 _gameHardOriginals[i] = hard;
                                 gh[i] = safeGame; // vanilla stand-in while the view is installed
