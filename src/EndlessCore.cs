@@ -497,7 +497,11 @@ namespace UngodlyEndless
 
             // Days here are weeks, so +8 means 8 weeks, which the announcement calls 2 months.
             int releaseDay = GameRefs.TimeDay + 8; // 8 weeks from today
+            // InjectWave moves the schedule to this wave's day plus the interval, so the regular
+            // schedule is put back before the push below.
+            int scheduled = st.NextReleaseDay;
             if (!InjectWave(st, releaseDay, false)) { message = "Console tables are full - raise MaxTotalConsoles."; return false; }
+            st.NextReleaseDay = scheduled;
             int interval = Plugin.CfgEndlessIntervalYears.Value * 48;
             // The scheduled wave is only ever pushed later, never earlier, so a manual injection
             // cannot pull the next regular wave forward.
