@@ -213,8 +213,8 @@ namespace UngodlyEndless
                 for (int i = 0; i < total && hlMax < cap; i++)
                 {
                     int s = fullList[i];
-                    // Mod slots (>= cap, or holding a mod console) are dropped and the rest are packed to the front, keeping
-                    // their order. Example: list [2, 40, 5] with cap 30 becomes [2, 5] with
+                    // Mod slots (>= cap, or holding a mod console) are dropped and the rest are
+                    // packed to the front, keeping their order. Example: list [2, 40, 5] with cap 30 becomes [2, 5] with
                     // HardListMax 2.
                     if (s >= 0 && s < cap && !EndlessCore.IsModConsoleSlot(s)) hl[hlMax++] = s;
                 }
@@ -304,8 +304,8 @@ namespace UngodlyEndless
                                     State.GameHardRemaps.Add(new GameHardRemap { GameIndex = i, ConsoleUid = rec.Uid });
                             }
                             // Every reference at or past cap or on a mod console is clamped,
-                            // including ones with no sidecar record; those are restored after the save from
-                            // _gameHardOriginals but are not rebuilt on a later load.
+                            // including ones with no sidecar record; those are restored after the
+                            // save from _gameHardOriginals but are not rebuilt on a later load.
                             if (hard >= cap || EndlessCore.IsModConsoleSlot(hard))
                             {
                                 _gameHardOriginals[i] = hard;

@@ -27,6 +27,8 @@ namespace Tests
             Assert.Contains("pristine console capacity 30, endless capacity 96, score-lock mode Never", w.Log.ToString());
             Assert.Equal(30, GameForm.HardEnabled.Length);
             Assert.All(HookedMethods(), m => Assert.Contains(Plugin.Guid, Harmony.GetPatchInfo(m).Owners));
+            Host.Press(KeyCode.F7);
+            Assert.Contains("[Save Config]  [Close]", w.Show());
         }
 
         [Fact]
