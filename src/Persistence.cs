@@ -213,9 +213,9 @@ namespace UngodlyEndless
                 for (int i = 0; i < total && hlMax < cap; i++)
                 {
                     int s = fullList[i];
-                    // Mod slots (>= cap, or holding a mod console) are dropped and the rest are
-                    // packed to the front, keeping their order. Example: list [2, 40, 5] with cap 30 becomes [2, 5] with
-                    // HardListMax 2.
+                    // Mod slots (>= cap) are dropped and the rest are packed to the front, keeping
+                    // their order. Example: list [2, 40, 5] with cap 30 becomes [2, 5] with
+                    // HardListMax 2. Slots below cap that hold a mod console are dropped too.
                     if (s >= 0 && s < cap && !EndlessCore.IsModConsoleSlot(s)) hl[hlMax++] = s;
                 }
             }
