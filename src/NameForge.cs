@@ -57,9 +57,8 @@ namespace UngodlyEndless
             var taken = new HashSet<string>(existing ?? new HashSet<string>(), StringComparer.OrdinalIgnoreCase);
             foreach (var c in _custom)
             {
-                if (taken.Contains(c)) { _customUsed.Add(c); continue; }
                 _customUsed.Add(c);
-                return c;
+                if (!taken.Contains(c)) return c;
             }
 
             string[] bank;

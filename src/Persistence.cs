@@ -198,8 +198,9 @@ namespace UngodlyEndless
                 if (hpi[i] >= cap) hpi[i] = -1;
             // Mod consoles placed in free slots below cap are left out of the view as well; the
             // sidecar carries them.
+            Il2CppStructArray<int> he = CutInt(GameRefs.HardEnabled, cap);
             for (int i = 0; i < cap; i++)
-                if (EndlessCore.IsModConsoleSlot(i) && hp[i] >= 0 && hp[i] < cap) hpi[hp[i]] = -1;
+                if (EndlessCore.IsModConsoleSlot(i)) { he[i] = 0; if (hp[i] < cap) hpi[hp[i]] = -1; }
 
             Il2CppStructArray<int> fullList = GameRefs.HardList;
             int fullListMax = GameRefs.HardListMax;
@@ -221,8 +222,6 @@ namespace UngodlyEndless
             }
 
             GameRefs.HardPoint = hp; GameRefs.HardPointIndex = hpi;
-            Il2CppStructArray<int> he = CutInt(GameRefs.HardEnabled, cap);
-            for (int i = 0; i < cap; i++) if (EndlessCore.IsModConsoleSlot(i)) he[i] = 0;
             GameRefs.HardEnabled = he;
             GameRefs.HardName = CutStr(GameRefs.HardName, cap);
             GameRefs.HardCompany = CutStr(GameRefs.HardCompany, cap);

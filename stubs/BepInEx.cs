@@ -249,7 +249,7 @@ namespace BepInEx.Configuration
         public Type SettingType { get; }
         public object DefaultValue { get; }
         public ConfigDescription Description { get; }
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
 
         public string GetSerializedValue()
         {
@@ -282,11 +282,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue
-        {
-            get { return Value; }
-            set { Value = (T)value; }
-        }
+        public override object BoxedValue => Value;
 
         private static T Normalize(T value, ConfigDescription description)
         {
@@ -310,13 +306,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
-        public Type ValueType { get; }
-
         /// <summary>The nearest acceptable value to the one given.</summary>
         public abstract object Clamp(object value);
 
@@ -326,7 +315,7 @@ namespace BepInEx.Configuration
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             MinValue = minValue;
             MaxValue = maxValue;
@@ -350,7 +339,7 @@ namespace BepInEx.Configuration
 
     public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
     {
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
+        public AcceptableValueList(params T[] acceptableValues)
         {
             AcceptableValues = acceptableValues;
         }
