@@ -19,21 +19,27 @@ int shown = 0;
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    string text = line.Trim();
+    string[] w = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (w.Length == 0) continue;
     if (w[0] == "quit") break;
     try
     {
-        Run(w);
+        Run(text, w);
     }
     catch (Exception ex) { Console.WriteLine("error: " + ex.Message); }
     while (shown < GameForm.Messages.Count) Console.WriteLine("[feed] " + GameForm.Messages[shown++]);
 }
 plugin.Unload();
 
-void Run(string[] w)
+void Run(string text, string[] w)
 {
-    string rest(int from) => string.Join(' ', w.Skip(from));
+    // The text after the command's leading words, exactly as typed (a drawn button keeps its spacing).
+    string rest(int from)
+    {
+        for (int i = 0; i < from; i++) text = text.Substring(w[i].Length).TrimStart(' ');
+        return text;
+    }
     switch (w[0])
     {
         case "new": GameManager.NewGame(int.Parse(w[1])); break;

@@ -132,7 +132,7 @@ namespace UngodlyEndless
             Bank.Armed = false;
             SaveBank();
             GameRefs.AddMessage("Prestige level " + state.PrestigeLevel + "! Your legacy pays out " + payout.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) +
-                                " in funds and " + Bank.Fans + " fans for the new studio.");
+                                " in funds and " + Bank.Fans.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) + " fans for the new studio.");
             Plugin.Logger.LogInfo("[Prestige] Applied L" + state.PrestigeLevel + " package: +" + payout + " funds, +" + Bank.Fans + " fans.");
         }
     }

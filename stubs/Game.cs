@@ -189,6 +189,7 @@ namespace form
                 if (GameEnabled[i] != 0) continue;
                 GameEnabled[i] = 1; GameHard[i] = hardSlot; GameSales[i] = sales; GameName[i] = title;
                 Shikin += sales;
+                KaishaFanMax += sales / 100;
                 GenreLevel[genre]++;
                 return i;
             }
