@@ -311,6 +311,9 @@ namespace UngodlyEndless
 
             for (int w = 0; w < perWave; w++)
             {
+                // A wave cut short by full tables keeps the slots it already placed, so it resumes
+                // at the first missing one once there is room.
+                if (st.Consoles.Exists(c => c.Uid == gen * 8 + w + 1)) continue;
                 var rec = BuildRecord(gen, w, releaseDay, evergreen);
                 // A null record means no free mod point is left. Both that case and a failed
                 // AddHard are treated as full tables and halt the schedule.
@@ -610,9 +613,9 @@ namespace UngodlyEndless
         {
             // Growth compounds per generation: base 100 at 10% for gen 2 gives 100 * 1.1^2 = 121.
             double v = baseVal * Math.Pow(1.0 + growthPct / 100.0, gen);
-            // NaN or infinity becomes the cap; the result is then clamped to the cap, to int range
-            // and to zero or above.
-            if (double.IsNaN(v) || double.IsInfinity(v)) v = cap;
+            // NaN, infinity or anything above the cap becomes the cap; the result is then clamped
+            // to int range and to zero or above.
+            if (double.IsNaN(v) || double.IsInfinity(v) || v > cap) v = cap;
             long r = (long)v;
             if (r > cap) r = cap;
             if (r > int.MaxValue) r = int.MaxValue;

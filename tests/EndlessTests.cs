@@ -118,6 +118,22 @@ namespace Tests
         }
 
         [Fact]
+        public void A_wave_cut_short_by_full_tables_resumes_at_its_missing_slots()
+        {
+            using var w = new World("[4. Endless Consoles]\nConsolesPerWave = 4\nMaxTotalConsoles = 32\n");
+            GameManager.NewGame(1);
+            w.ToDay(Day(23, 4));
+            Assert.Equal(6, w.ModSlots().Count);
+            Assert.True(EndlessCore.Halted);
+
+            Plugin.CfgEndlessMaxCapacity.Value = 48;
+            w.Weeks(1);
+            Assert.Equal(8, w.ModSlots().Count);
+            Assert.Equal(8, Persistence.State.Consoles.Select(c => c.Uid).Distinct().Count());
+            Assert.Equal(2, Persistence.State.GenCounter);
+        }
+
+        [Fact]
         public void Custom_names_come_first_then_the_theme_with_no_two_alike()
         {
             using var w = new World("[4. Endless Consoles]\nNameTheme = Mythic\nConsolesPerWave = 4\nIntervalYears = 1\n",
