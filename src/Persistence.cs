@@ -128,9 +128,9 @@ namespace UngodlyEndless
         /// <summary>Are the pinned tables enlarged at all?</summary>
         private static bool TablesEnlarged()
         {
-            Il2CppStructArray<int> il2CppStructArray = GameRefs.HardEnabled;
-            return il2CppStructArray != null && EndlessCore.VanillaCap > 0
-                   && il2CppStructArray.Length > EndlessCore.VanillaCap;
+            Il2CppStructArray<int> en = GameRefs.HardEnabled;
+            return en != null && EndlessCore.VanillaCap > 0
+                   && en.Length > EndlessCore.VanillaCap;
         }
 
         // ------------------------------------------------------------------ view building
