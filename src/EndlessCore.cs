@@ -362,14 +362,13 @@ namespace UngodlyEndless
             // Graphs rotate by 1 per generation and per wave slot through the configured pool.
             rec.Graph = graphs[(gen + waveIdx) % graphs.Count];
 
-            double g = gen;
-            rec.Syukka = CurveInt(Plugin.CfgStatSyukkaBase.Value, Plugin.CfgStatSyukkaGrowthPct.Value, g,
-                                  (long)Plugin.CfgStatSyukkaCapMillions.Value * 1000000L);
-            rec.LicenseNedan = CurveInt(Plugin.CfgStatLicenseBase.Value, Plugin.CfgStatLicenseGrowthPct.Value, g,
+            rec.Syukka = CurveInt(Plugin.CfgStatSyukkaBase.Value, Plugin.CfgStatSyukkaGrowthPct.Value, gen,
+                                  Plugin.CfgStatSyukkaCapMillions.Value * 1000000L);
+            rec.LicenseNedan = CurveInt(Plugin.CfgStatLicenseBase.Value, Plugin.CfgStatLicenseGrowthPct.Value, gen,
                                         Plugin.CfgStatLicenseCap.Value);
-            rec.Kaihatuhi = CurveInt(Plugin.CfgStatDevFeeBase.Value, Plugin.CfgStatDevFeeGrowthPct.Value, g,
+            rec.Kaihatuhi = CurveInt(Plugin.CfgStatDevFeeBase.Value, Plugin.CfgStatDevFeeGrowthPct.Value, gen,
                                      Plugin.CfgStatDevFeeCap.Value);
-            rec.HiyouKeisu = CurveInt(Plugin.CfgStatCostCoefBase.Value, Plugin.CfgStatCostCoefGrowthPct.Value, g,
+            rec.HiyouKeisu = CurveInt(Plugin.CfgStatCostCoefBase.Value, Plugin.CfgStatCostCoefGrowthPct.Value, gen,
                                       Plugin.CfgStatCostCoefCap.Value);
             // Popularity and workload grow linearly and are clamped to their caps, unlike the
             // compounding stats above.
