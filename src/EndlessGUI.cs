@@ -331,7 +331,7 @@ namespace UngodlyEndless
         }
 
         [Il2CppInterop.Runtime.Attributes.HideFromIl2Cpp]
-        static string Fmt(long v)
+        internal static string Fmt(long v)
         {
             // Invariant culture keeps group separators as commas regardless of the player's
             // locale: 1234567 shows as "1,234,567".

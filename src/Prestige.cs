@@ -131,8 +131,8 @@ namespace UngodlyEndless
             if (Bank.GenCounter >= 0) state.GenCounter = Bank.GenCounter;
             Bank.Armed = false;
             SaveBank();
-            GameRefs.AddMessage("Prestige level " + state.PrestigeLevel + "! Your legacy pays out " + payout.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) +
-                                " in funds and " + Bank.Fans.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) + " fans for the new studio.");
+            GameRefs.AddMessage("Prestige level " + state.PrestigeLevel + "! Your legacy pays out " + EndlessGUI.Fmt(payout) +
+                                " in funds and " + EndlessGUI.Fmt(Bank.Fans) + " fans for the new studio.");
             Plugin.Logger.LogInfo("[Prestige] Applied L" + state.PrestigeLevel + " package: +" + payout + " funds, +" + Bank.Fans + " fans.");
         }
     }
