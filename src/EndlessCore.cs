@@ -313,7 +313,7 @@ namespace UngodlyEndless
             {
                 // A wave cut short by full tables keeps the slots it already placed, so it resumes
                 // at the first missing one once there is room.
-                if (st.Consoles.Exists(c => c.Uid == gen * 8 + w + 1)) continue;
+                if (st.Consoles.Exists(c => c.Uid == WaveUid(gen, w))) continue;
                 var rec = BuildRecord(gen, w, releaseDay, evergreen);
                 // A null record means no free mod point is left. Both that case and a failed
                 // AddHard are treated as full tables and halt the schedule.
@@ -337,6 +337,8 @@ namespace UngodlyEndless
             return true;
         }
 
+        private static int WaveUid(int gen, int waveIdx) { return gen * 8 + waveIdx + 1; }
+
         private static ConsoleRecord BuildRecord(int gen, int waveIdx, int releaseDay, bool evergreen)
         {
             int point = NextFreePoint();
@@ -344,7 +346,7 @@ namespace UngodlyEndless
 
             var rec = new ConsoleRecord
             {
-                Uid = gen * 8 + waveIdx + 1,               // never reused; stable across sessions
+                Uid = WaveUid(gen, waveIdx),               // never reused; stable across sessions
                 Point = point,
                 Gen = gen,
                 ReleaseDay = releaseDay,
