@@ -618,7 +618,6 @@ namespace UngodlyEndless
             // to int range and to zero or above.
             if (double.IsNaN(v) || double.IsInfinity(v) || v > cap) v = cap;
             long r = (long)v;
-            if (r > cap) r = cap;
             if (r > int.MaxValue) r = int.MaxValue;
             if (r < 0) r = 0;
             return (int)r;
